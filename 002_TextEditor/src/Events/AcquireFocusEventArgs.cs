@@ -1,0 +1,11 @@
+using System;
+
+namespace TextEditor.Events
+{
+	/// <summary>
+	/// Carries no data; the event type itself is the signal.
+	/// </summary>
+	class AcquireFocusEventArgs: EventArgs
+	{
+	}
+}

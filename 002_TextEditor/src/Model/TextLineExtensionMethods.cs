@@ -1,0 +1,30 @@
+using System.Linq;
+using System.Text;
+
+namespace TextEditor.Model
+{
+    public static class TextLineExtensionMethods
+    {
+        /// <summary>
+        /// Gets the length of a text line - a number that can be used to
+        /// index into a logical position of text
+        /// </summary>
+        public static int GetLength(this ITextLine line)
+        {
+            // Sum of run lengths; a line with no runs has length zero.
+            var num = 0;
+            foreach (var run in line.Runs)
+            {
+                num += run.Text.Length;
+            }
+            return num;
+        }
+
+        public static string GetText(this ITextLine line)
+        {
+            var sb = new StringBuilder();
+            sb.AppendJoin(string.Empty, line.Runs.Select(r=>r.Text));
+            return sb.ToString();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace TextEditor.Services;
+
+/// <summary>
+/// Event indicating the viewport size changed
+/// </summary>
+class ViewportChangedEventArgs : EventArgs
+{
+}
