@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using TextEditor.Events;
-using TextEditor.Messages;
 using TextEditor.Model;
 using TextEditor.Services;
 using TextEditor.Visual;

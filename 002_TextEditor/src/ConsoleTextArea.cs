@@ -822,7 +822,7 @@ namespace TextEditor
             // Keeps the text at the top of the view in place. When an edit adds or removes rows
             // above it, the view scrolls by that many line heights. For example, 3 lines inserted
             // above the top scroll down by 3 times LineHeight.
-            if (e.EditType == EditType.Inserted || e.EditType == EditType.TextRealized || e.EditType == EditType.TextRemoved)
+            if (e.EditType == EditType.TextAdded || e.EditType == EditType.TextRealized || e.EditType == EditType.TextRemoved)
             {
                 var topLeftPosition = this.TextVisual.GetTextPositionFromPoint(new Point(0.0, 0.0));
                 var newTopLeftPosition = topLeftPosition.GetUpdatedTextPositionAfterEdit(e.Range, e.EditType, true);

@@ -5,6 +5,7 @@ using System.Windows.Media;
 using TextEditor.Events;
 using TextEditor.Model;
 using TextEditor.Util;
+using TextEditor.Visual;
 
 namespace TextEditor.Services
 {

@@ -14,7 +14,7 @@ namespace TextEditor.Util
 		/// <summary>
 		/// Returns min or max when val is outside the range; min is assumed not above max.
 		/// </summary>
-		public static T Clamp<T>( T val, T min, T max ) where T : System.IComparable
+		public static T Clamp<T>( this T val, T min, T max ) where T : System.IComparable
 		{
 			if ( val.CompareTo( min ) < 0 ) return min;
 			if ( val.CompareTo( max ) > 0 ) return max;
@@ -248,7 +248,7 @@ namespace TextEditor.Util
 		/// <summary>
 		/// Relay the request to the scrollable element.
 		/// </summary>
-		public Rect MakeVisible( Visual visual, Rect rectangle )
+		public Rect MakeVisible( System.Windows.Media.Visual visual, Rect rectangle )
 		{
 			return this.ScrollableElement.MakeVisible( visual, rectangle );
 		}

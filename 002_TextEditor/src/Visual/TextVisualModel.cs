@@ -230,11 +230,11 @@ namespace TextEditor.Visual
     {
       switch (e.EditType)
       {
-        // Adding or removing lines shifts row numbers, so every cached line keyed by row may be
-        // stale.
-        case EditType.LinesReset:
-        case EditType.LineAdded:
-        case EditType.LineRemoved:
+        // Adding, realizing or removing text can shift row numbers, so every cached line keyed by row
+        // may be stale.
+        case EditType.TextAdded:
+        case EditType.TextRealized:
+        case EditType.TextRemoved:
           m_lines.Clear();
           break;
         case EditType.TextModified:
