@@ -67,6 +67,8 @@ namespace TextEditor
             m_services.RegisterEventHandler<ScrollChangedEventArgs>(OnScrollPositionChanged);
             m_services.RegisterEventHandler<TextEditEventArgs>(OnTextEditEvent);
 
+            m_services.GetService<TextRenderProperties>().AncillaryTextBrush = AncillaryTextBrush;
+
             m_infoVisual = new AncillaryInformationVisual(m_services);
 
             Width = m_infoVisual.Width;
@@ -179,12 +181,15 @@ namespace TextEditor
 
         /// <summary>
         /// The text brush is copied into the shared render properties so the visual draws with it.
-        /// This runs on every change, so SetServices must already have been called.
+        /// Before SetServices there is nowhere to push it; SetServices copies it later.
         /// </summary>
         private static void OnAncillaryTextBrushChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var control = d as AncillaryInformationControl;
-            control.m_services.GetService<TextRenderProperties>().AncillaryTextBrush = control.AncillaryTextBrush;
+            if (control.m_services != null)
+            {
+                control.m_services.GetService<TextRenderProperties>().AncillaryTextBrush = control.AncillaryTextBrush;
+            }
         }
 
         /// <summary>
@@ -301,6 +306,7 @@ namespace TextEditor
         private void OnMouseLeaveTimerExpired(object? sender, EventArgs e)
         {
             // We don't need this timer anymore
+            ResetToolTipTimer();
             DismissToolTip();
         }
 

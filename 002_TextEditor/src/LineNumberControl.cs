@@ -89,6 +89,7 @@ namespace TextEditor
             m_services.GetService<TextRenderProperties>().LineNumberBrush = LineNumberBrush;
 
             m_lineVisual = new LineNumberVisual(m_services);
+            m_lineVisual.LineCount = m_textModelService.TextModel?.LineCount ?? 0;
 
             UpdateLineHighlight();
 
@@ -250,6 +251,7 @@ namespace TextEditor
 
         private void OnTextModelChanged(object sender, TextModelChangedEventArgs e)
         {
+            m_lineVisual.LineCount = m_textModelService.TextModel?.LineCount ?? 0;
             this.Width = m_lineVisual.Width;
         }
 

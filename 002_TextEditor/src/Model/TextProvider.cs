@@ -66,7 +66,7 @@ internal class TextProvider : ITextProvider
     public ITextRangeProvider RangeFromPoint(Point screenLocation)
     {
         var visual = m_services.GetService<ConsoleTextVisual>();
-        var pos = visual.GetTextPositionFromPoint(screenLocation);
+        var pos = visual.GetTextPositionFromPoint(m_peer.Owner.PointFromScreen(screenLocation));
         // A degenerate range at the hit position, the caret spot under the point.
         return new TextRangeProvider(m_services, m_peer, new TextRange(pos));
     }

@@ -56,7 +56,7 @@ namespace TextEditor.Services
     public int GetLineNumberForMousePosition(Point mousePosition)
     {
       return ((int)Math.Floor(GetAbsolutePositionFromMousePosition(mousePosition).Y / FontInfo.LineHeight))
-        .Clamp(0, LineCount);
+        .Clamp(0, LineCount - 1);
     }
 
     /// <inheritdoc />

@@ -57,9 +57,7 @@ namespace TextEditor.Services
                 m_zoom = value;
                 m_zoom = Math.Max(0.2, m_zoom);
                 m_zoom = Math.Min(5.0, m_zoom);
-                // The event carries the unclamped value passed in, not m_zoom; a request of 10.0
-                // reports 10.0 while Zoom holds 5.0.
-                m_services.FireEvent(this, new ZoomChangedEventArgs(value));
+                m_services.FireEvent(this, new ZoomChangedEventArgs(m_zoom));
                 // Max scroll depends on zoom, so changing zoom can pull the scroll position back
                 // into range.
                 ClampScrollPositionAndFireChangedEvent();

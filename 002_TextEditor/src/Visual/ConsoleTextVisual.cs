@@ -197,7 +197,7 @@ namespace TextEditor.Visual
 
             // extrapolate using nominal font metric sizes instead of using individual text run sizes
             var row = FontInfo.LineHeight > 0.0
-                ? (int)Math.Round(point.Y / FontInfo.LineHeight)
+                ? (int)Math.Floor(point.Y / FontInfo.LineHeight)
                 : 0;
             // Points above or left of the document clamp to 0; the row and column are not clamped
             // to the text length.
