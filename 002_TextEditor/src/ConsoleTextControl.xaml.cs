@@ -545,12 +545,12 @@ namespace TextEditor
         }
 
         /// <summary>
-        /// Escape is caught in the preview stage so that it closes the search bar before any child
-        /// element can consume the key.
+        /// Escape is caught in the preview stage so that it closes a visible search bar before any
+        /// child element can consume the key; otherwise it goes on to the text area.
         /// </summary>
         private void Control_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Escape)
+            if (e.Key == Key.Escape && IsSearchBarVisible)
             {
                 searchControl.DismissSearch();
                 e.Handled = true;

@@ -115,7 +115,7 @@ namespace TextEditor
                     int i = 0;
                     foreach (ITextDecoration decoration in decorationLayer.GetScrollbarDecorations(m_textModel))
                     {
-                        i += decoration.Range.Start.Row;
+                        i = decoration.Range.Start.Row;
                         // The row maps proportionally onto the track height. For example, row 50
                         // of 200 lines on a 400 px track gives top 100 and bottom 102.
                         double top = ((double)i / lineCount) * height;

@@ -168,6 +168,7 @@ namespace TextEditor
             // Only the highlights are cleared. The matcher and match list stay until the next
             // update.
             m_searchHighlightingLayer.SetHighlightRanges(new List<TextRange>());
+            TextServices.FireEvent(this, new InvalidateVisualEventArgs());
 
             TextServices.FireEvent(this, new AcquireFocusEventArgs());
             TextServices.FireEvent(this, new SearchVisibilityChangedEventArgs(false));

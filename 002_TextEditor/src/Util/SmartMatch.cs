@@ -263,7 +263,7 @@ namespace TextEditor.Util
 			}
 
 			// If a hex number with a "`" delineator before the lower 8 digits, remove it.
-			if ( text.Length > 10 && text[text.Length - ( 8 + 1 )] == '`' )
+			if ( text.Length >= 10 && text[text.Length - ( 8 + 1 )] == '`' )
 			{
 				text = text.Substring( 0, text.Length - (8 + 1) ) + text.Substring( text.Length - 8 );
 			}
