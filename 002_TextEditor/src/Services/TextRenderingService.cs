@@ -9,7 +9,7 @@ using TextEditor.Visual;
 
 namespace TextEditor.Services
 {
-  class TextRenderingService : ITextRenderingService
+  class TextRenderingService : ITextRenderingService, IEditorService
   {
     private TextModelService m_textModelService;
     private LazyCache<Point> m_lazyScrollOffset;
