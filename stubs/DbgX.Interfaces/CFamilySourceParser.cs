@@ -37,9 +37,7 @@ public class CFamilySourceParser : IDbgSourceParser
         i++;
         while (i < text.Length && text[i] != c && text[i] != '\n')
           i += text[i] == '\\' ? 2 : 1;
-        i = Math.Min(i + 1, text.Length);
-        if (text[i - 1] == '\n')
-          i--;
+        i = i < text.Length && text[i] == c ? i + 1 : Math.Min(i, text.Length);
         tokens.Add(new Token(start, i - start, SourceTokenType.StringLiteral));
       }
       else if (char.IsLetterOrDigit(c) || c == '_')
