@@ -60,16 +60,16 @@ namespace TextEditor
         {
             m_services = services;
             m_textModelService = services.GetService<TextModelService>();
+            m_services.GetService<TextRenderProperties>().AncillaryTextBrush = AncillaryTextBrush;
+
+            m_infoVisual = new AncillaryInformationVisual(m_services);
+
             m_services.RegisterEventHandler<InvalidateVisualEventArgs>(OnInvalidateEvent);
             m_services.RegisterEventHandler<ZoomChangedEventArgs>(OnZoomChanged);
             m_services.RegisterEventHandler<FontInfoChangedEventArgs>(OnFontChanged);
             m_services.RegisterEventHandler<TextModelChangedEventArgs>(OnTextModelChanged);
             m_services.RegisterEventHandler<ScrollChangedEventArgs>(OnScrollPositionChanged);
             m_services.RegisterEventHandler<TextEditEventArgs>(OnTextEditEvent);
-
-            m_services.GetService<TextRenderProperties>().AncillaryTextBrush = AncillaryTextBrush;
-
-            m_infoVisual = new AncillaryInformationVisual(m_services);
 
             Width = m_infoVisual.Width;
         }

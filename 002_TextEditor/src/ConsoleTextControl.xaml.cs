@@ -93,10 +93,11 @@ namespace TextEditor
             m_textArea.EnableTextPattern = EnableTextPattern;
             TextServices.SetService(searchControl);
 
-            // The brush defaults are pushed into the highlighting component here for the same
-            // reason: their change callbacks never fire for a default value.
+            // The brush defaults are pushed into the highlighting component and the render
+            // properties here for the same reason: their change callbacks never fire for a default value.
             UpdateAutoHighlightBrush();
             UpdateAutoHighlightBorderBrush();
+            m_renderProperties.SelectedTextForeground = SelectedTextForeground;
 
             FocusVisualStyle = null;
             SetValue(ScrollAreaLeftPanesProperty, scrollDock.Children);

@@ -79,16 +79,16 @@ namespace TextEditor
             m_viewState = services.GetService<ViewState>();
             m_editState = services.GetService<TextEditingState>();
 
+            m_services.GetService<TextRenderProperties>().LineNumberBrush = LineNumberBrush;
+
+            m_lineVisual = new LineNumberVisual(m_services);
+
             m_services.RegisterEventHandler<InvalidateVisualEventArgs>(OnInvalidateEvent);
             m_services.RegisterEventHandler<ZoomChangedEventArgs>(OnZoomChanged);
             m_services.RegisterEventHandler<FontInfoChangedEventArgs>(OnFontChanged);
             m_services.RegisterEventHandler<TextModelChangedEventArgs>(OnTextModelChanged);
             m_services.RegisterEventHandler<ScrollChangedEventArgs>(OnScrollPositionChanged);
             m_services.RegisterEventHandler<TextEditEventArgs>(OnTextEditEvent);
-
-            m_services.GetService<TextRenderProperties>().LineNumberBrush = LineNumberBrush;
-
-            m_lineVisual = new LineNumberVisual(m_services);
             m_lineVisual.LineCount = m_textModelService.TextModel?.LineCount ?? 0;
 
             UpdateLineHighlight();

@@ -12,7 +12,7 @@ namespace TextEditor
     /// Holds highlight ranges as decorations. Brushes are either given directly or looked up by
     /// resource key in the application resources.
     /// </summary>
-    public class TextHighlightingLayer : ITextDecorationLayer
+    public class TextHighlightingLayer : ITextDecorationLayer, IScrollBarDecorationLayer
     {
         public double BorderThickness { get; } = 1;
 
@@ -37,6 +37,7 @@ namespace TextEditor
         }
 
         public event EventHandler<EventArgs> OnDecorationChanged;
+        public event EventHandler<EventArgs> OnScrollbarDecorationChanged;
 
         public Brush HighlightBrush
         {
@@ -84,13 +85,19 @@ namespace TextEditor
             m_highlightDecorations = ranges.Select(x => new TextHighlightingDecoration(x, this)).ToList();
 
             OnDecorationChanged?.Invoke(this, new EventArgs());
+            OnScrollbarDecorationChanged?.Invoke(this, new EventArgs());
         }
 
         public IEnumerable<ITextDecoration> GetTextDecorationsForRange(ITextModel model, TextRange range)
         {
-            // Filters only on a range's start row, so a hit spanning lines is returned only when
-            // its first line is in the requested range.
-            return m_highlightDecorations.Where(x => range.ContainsLine(x.Range.Start.Row));
+            // Returns every decoration whose rows meet the requested rows, so a hit spanning lines
+            // stays drawn after its first line scrolls out of view.
+            return m_highlightDecorations.Where(x => x.Range.Start.Row <= range.End.Row && x.Range.End.Row >= range.Start.Row);
+        }
+
+        public IEnumerable<ITextDecoration> GetScrollbarDecorations(ITextModel model)
+        {
+            return m_highlightDecorations;
         }
     }
 }

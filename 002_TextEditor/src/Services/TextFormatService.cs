@@ -511,15 +511,16 @@ internal class TextFormatService : IEditorService
         newPosition.Col = textModel.GetLine(newPosition.Row).GetLength() + 1;
         unitsMoved = direction;
       }
-      else if (newPosition.Row < textModel.LineCount)
+      else if (newPosition.Row < textModel.LineCount - 1)
       {
-        // Actually move if we're not at the end of the document, skipping over empty lines
+        // Actually move if we're not on the last line, skipping over empty lines
         do
         {
           ++newPosition.Row;
-        } while (newPosition.Row < textModel.LineCount && textModel.GetLine(newPosition.Row).GetLength() == 0);
-        // Move to the first word break of that line.
-        newPosition.Col = GetWordBreaks(textModel.GetLine(newPosition.Row).GetText()).FirstOrDefault();
+        } while (newPosition.Row < textModel.LineCount - 1 && textModel.GetLine(newPosition.Row).GetLength() == 0);
+        // Move to the first word of that line: column 0 unless the line begins with white space.
+        string text = textModel.GetLine(newPosition.Row).GetText();
+        newPosition.Col = char.IsWhiteSpace(text.FirstOrDefault(' ')) ? GetWordBreaks(text).FirstOrDefault() : 0;
         unitsMoved = direction;
       }
     }
@@ -580,7 +581,7 @@ internal class TextFormatService : IEditorService
     // Only where a word starts after white space
     IList<int> wordBreaks = new List<int>();
     // Starts at 1 because a break needs a preceding character; a word at column 0 is never a
-    // break, which callers cover with their 0 defaults.
+    // break, which callers cover themselves.
     for (int i = 1; i < selectedText.Length; i++)
     {
       char character = selectedText[i];

@@ -51,7 +51,7 @@ namespace TextEditor.Visual
                         FontInfo.GetTypefaceForStyle(StyleFlags.None),
                         FontInfo.FontSize,
                         Brushes.Black)
-                    .Height * ZoomFactor;
+                    .Height;
             }
         }
 
@@ -67,7 +67,7 @@ namespace TextEditor.Visual
         {
             Point viewportOrigin = TextRenderingService.GetRoundedScrollOffset();
             var visRange = TextRenderingService.GetVisibleTextRange(viewportOrigin, ViewportSize);
-            var y = FontInfo.LineHeight * (lineIndex - visRange.Start.Row);
+            var y = FontInfo.LineHeight * (lineIndex - visRange.Start.Row) * ZoomFactor;
             return new Point(0.0, y);
         }
 
@@ -93,8 +93,9 @@ namespace TextEditor.Visual
                 if (backgroundBrush != null)
                 {
                     // The background fills the whole column width for one line, using the height
-                    // of the measured spaces rather than FontInfo.LineHeight.
-                    var rectangle = new Rect(0.0, 0.0, Width, LineHeight);
+                    // of the measured spaces rather than FontInfo.LineHeight. Rows are drawn inside
+                    // the zoom scale, so the zoomed Width is scaled back.
+                    var rectangle = new Rect(0.0, 0.0, Width / ZoomFactor, LineHeight);
                     dc.DrawRectangle(backgroundBrush, null, rectangle);
                 }
             }
