@@ -94,7 +94,8 @@ namespace TextEditor
             TextServices.SetService(searchControl);
 
             // The brush defaults are pushed into the highlighting component and the render
-            // properties here for the same reason: their change callbacks never fire for a default value.
+            // properties here for the same reason: their change callbacks never fire for a default
+            // value.
             UpdateAutoHighlightBrush();
             UpdateAutoHighlightBorderBrush();
             m_renderProperties.SelectedTextForeground = SelectedTextForeground;

@@ -230,8 +230,8 @@ namespace TextEditor.Visual
     {
       switch (e.EditType)
       {
-        // Adding, realizing or removing text can shift row numbers, so every cached line keyed by row
-        // may be stale.
+        // Adding, realizing or removing text can shift row numbers, so every cached line keyed by
+        // row may be stale.
         case EditType.TextAdded:
         case EditType.TextRealized:
         case EditType.TextRemoved:
