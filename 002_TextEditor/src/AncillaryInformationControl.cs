@@ -96,7 +96,7 @@ namespace TextEditor
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            m_infoVisual.ViewportSize = finalSize;
+            m_infoVisual?.ViewportSize = finalSize;
             return base.ArrangeOverride(finalSize);
         }
 

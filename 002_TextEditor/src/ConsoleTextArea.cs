@@ -179,6 +179,7 @@ namespace TextEditor
             // The hover delay is 250 ms. The timer is created stopped and starts only when the
             // pointer rests over a run with a behaviour.
             m_hoverTimer = new DispatcherTimer(new TimeSpan(0, 0, 0, 0, 250), DispatcherPriority.Render, new EventHandler(OnHoverTimer), base.Dispatcher);
+            m_hoverTimer.Stop();
 
             this.TextVisual.IsCursorVisible = m_isCursorVisible;
 
@@ -870,9 +871,10 @@ namespace TextEditor
 
                     Rect cursorBounds = CursorSizeHelper.GetCursorBounds();
                     // When the system pointer bounds are not available, an empty rectangle at the
-                    // hover point is used so the tool tip still has an anchor.
+                    // hover point, in screen coordinates like the bounds, is used so the tool tip
+                    // still has an anchor.
                     if (cursorBounds == default(Rect))
-                        cursorBounds = new Rect(m_hoverPoint, default(Size));
+                        cursorBounds = new Rect(PointToScreen(m_hoverPoint), default(Size));
 
                     Point topLeft = PointFromScreen(cursorBounds.TopLeft);
                     Point bottomRight = PointFromScreen(cursorBounds.BottomRight);

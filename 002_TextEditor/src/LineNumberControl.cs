@@ -108,7 +108,7 @@ namespace TextEditor
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            m_lineVisual.ViewportSize = finalSize;
+            m_lineVisual?.ViewportSize = finalSize;
             return base.ArrangeOverride(finalSize);
 
         }

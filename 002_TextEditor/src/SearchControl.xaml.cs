@@ -245,6 +245,7 @@ namespace TextEditor
                 else
                 {
                     txtSearch.ClearValue(BorderBrushProperty);
+                    txtSearch.ClearValue(ToolTipProperty);
                 }
 
                 TextRange currentSelection = TextServices.GetService<TextEditingState>().Selection;

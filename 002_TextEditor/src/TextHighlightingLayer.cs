@@ -43,9 +43,9 @@ namespace TextEditor
         {
             get
             {
-                // An assigned brush wins. Otherwise the resource is looked up on every read, and
-                // FindResource throws if the key is not found.
-                if (m_highlightBrush == null)
+                // An assigned brush wins. Otherwise the resource, when a key is set, is looked up
+                // on every read, and FindResource throws if the key is not found.
+                if (m_highlightBrush == null && m_brushResourceKey != null)
                 {
                     return Application.Current.FindResource(m_brushResourceKey) as Brush;
                 }

@@ -99,9 +99,16 @@ namespace TextEditor
             // start with selected text
             bool found = false;
             TextEditor.Model.TextRange range = new TextEditor.Model.TextRange(0, 0, 0);
-            // Each run that contains a match overwrites the result, so the last matching run wins.
+            TextEditor.Model.TextPosition selectionStart = CurrentSelection.GetOrdered().Start;
+            // A forward search keeps the first match; a backward one lets each later match
+            // overwrite the result, so the last one wins.
             tm.EnumerateTextRunsInRange(CurrentSelection, (line, lineText, run) =>
             {
+                if (found && !backward)
+                {
+                    return;
+                }
+
                 int idx = -1;
 
                 StringComparison scmp = ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture;
@@ -117,8 +124,11 @@ namespace TextEditor
                 if (idx >= 0)
                 {
                     found = true;
-                    // Columns are relative to the line text, e.g. a match at index 4 of length 3
-                    // gives columns 4 to 7 on that line.
+                    // The text is the part of the run inside the selection, so the index is moved
+                    // by the run's column, or by the selection start on its first line when that
+                    // lies further in. E.g. a match at index 4 of length 3 in text starting at
+                    // column 2 gives columns 6 to 9 on that line.
+                    idx += Math.Max(tm.GetTextRangeForRun(line, run).Start.Col, line == selectionStart.Row ? selectionStart.Col : 0);
                     range = new TextEditor.Model.TextRange(line, idx, idx + text.Length);
                 }
             });

@@ -120,7 +120,7 @@ namespace TextEditor.Model
 
         private TextPosition GetUpdatedTextPositionAfterAdd(TextRange range, bool isCursor)
         {
-            var result = new TextPosition(Row, Col);
+            var result = this;
             // A cursor at the insertion point stays put; other positions there are pushed after
             // the new text.
             if (range.Start < this || (range.Start == this && !isCursor))
@@ -139,7 +139,7 @@ namespace TextEditor.Model
 
         private TextPosition GetUpdatedTextPositionAfterDelete(TextRange range)
         {
-            var result = new TextPosition(Row, Col);
+            var result = this;
             // Positions before or at the range start are not moved.
             if (range.Start < this)
             {

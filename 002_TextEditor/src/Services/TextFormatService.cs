@@ -479,9 +479,11 @@ internal class TextFormatService : IEditorService
     // spaces between the words).  So if we don't think that's the case,
     // and we happen to be before the beginning of the first word or
     // word break, that means we had to have been at the beginning of the
-    // line (before the first word and its break).  Similar logic in the opposite
-    // case at the end of the line.
-    if (direction < 0 && newPosition.Col < wordBreaks.FirstOrDefault(1))
+    // line (before the first word and its break).  A word at column 0 starts
+    // there, so from inside it the move lands on column 0 in the last branch.
+    // Similar logic in the opposite case at the end of the line.
+    if (direction < 0 && newPosition.Col < wordBreaks.FirstOrDefault(1) &&
+      (newPosition.Col == 0 || char.IsWhiteSpace(textModel.GetLine(newPosition.Row).GetText().FirstOrDefault(' '))))
     {
       // Before the first word break on this line
       if (newPosition.Row > 0)

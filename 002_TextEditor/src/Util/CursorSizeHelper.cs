@@ -52,7 +52,7 @@ namespace TextEditor.Util
     private static extern bool DrawIconEx(IntPtr hdc, int xLeft, int yTop, IntPtr hIcon, int cxWidth, int cyWidth, uint istepIfAniCur, IntPtr hbrFlickerFreeDraw, uint diFlags);
 
     [DllImport("user32", CharSet = CharSet.Auto, SetLastError = true)]
-    private static extern IntPtr MonitorFromPoint(ref POINT pt, int dwFlags = 0);
+    private static extern IntPtr MonitorFromPoint(POINT pt, int dwFlags = 0);
 
     [DllImport("shcore", CharSet = CharSet.Auto, SetLastError = true)]
     private static extern int GetDpiForMonitor(IntPtr hmonitor, int dpiType, out uint dpiX, out uint dpiY);
@@ -282,7 +282,7 @@ namespace TextEditor.Util
     /// </summary>
     private static bool GetMonitorDpiForPoint(POINT pt, out uint dpiX, out uint dpiY)
     {
-      var hMonitor = MonitorFromPoint(ref pt, MONITOR_DEFAULTTONEAREST);
+      var hMonitor = MonitorFromPoint(pt, MONITOR_DEFAULTTONEAREST);
       // The nearest monitor is used even when the point is off screen. A nonzero HRESULT from
       // GetDpiForMonitor means failure.
       if (hMonitor == IntPtr.Zero || GetDpiForMonitor(hMonitor, MDT_EFFECTIVE_DPI, out dpiX, out dpiY) != 0)

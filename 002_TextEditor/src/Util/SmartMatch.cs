@@ -80,7 +80,7 @@ namespace TextEditor.Util
 				if ( Regex.Match( search, c_hexPattern ).Success )
 				{
 					// Remove the "0x" prefix and the backtick used as group char (before the lower 8 digits).
-					search = searchText.Replace( "0x", string.Empty ).Replace( "`", string.Empty );
+					search = searchText.Replace( "0x", string.Empty, StringComparison.OrdinalIgnoreCase ).Replace( "`", string.Empty );
 
 					// Find middle of string.
 					int startOfLower32 = search.Length / 2;
@@ -154,20 +154,24 @@ namespace TextEditor.Util
 
 		public TextMatch Match( string text, int startIndex = 0 )
 		{
-			return GetTextMatchFromRegexMatch( m_regex!.Match( text, startIndex ) );
+			// Empty matches, such as a* before other text, are passed over so a later match on the
+			// line is still found.
+			var match = m_regex!.Match( text, startIndex );
+			while ( match.Success && !GetTextMatchFromRegexMatch( match ).Success ) match = match.NextMatch();
+			return GetTextMatchFromRegexMatch( match );
 		}
 
 		public TextMatch LastMatch( string lineText, int startCol )
 		{
 			var result = new TextMatch();
 
-			// Only the last match starting at or before startCol is kept; with none, the default
-			// TextMatch has Success false.
+			// Only the last non-empty match starting at or before startCol is kept; with none, the
+			// default TextMatch has Success false.
 			var matches = m_regex!.Matches( lineText );
 			for ( int i = matches.Count - 1; i >= 0; i-- )
 			{
 				var match = matches[i];
-				if ( match.Index <= startCol )
+				if ( match.Index <= startCol && GetTextMatchFromRegexMatch( match ).Success )
 				{
 					result = GetTextMatchFromRegexMatch( match );
 					break;

@@ -322,6 +322,8 @@ namespace TextEditor.Util
 		/// </summary>
 		public void SetHorizontalOffset( double offset )
 		{
+			// A negative offset, such as the negative infinity of a scroll to the left end, means 0.
+			offset = System.Math.Max( 0.0, offset );
 			// Offsets inside the side columns shift only the panel and keep the text area at 0.
 			if ( offset < this.NonScrollableWidth && this.NonScrollableWidth != 0 )
 			{

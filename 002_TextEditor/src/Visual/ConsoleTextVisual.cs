@@ -60,6 +60,8 @@ namespace TextEditor.Visual
                     DispatcherPriority.Render,
                     CursorBlinkTimer,
                     System.Windows.Threading.Dispatcher.CurrentDispatcher);
+                // This constructor starts the timer; blinking starts in Loaded.
+                m_cursorBlinkTimer.Stop();
             }
         }
 
