@@ -472,7 +472,8 @@ internal class TextFormatService : IEditorService
   {
     int unitsMoved = 0;
     TextPosition newPosition = position;
-    int[] wordBreaks = GetWordBreaks(textModel.GetLine(newPosition.Row).GetText());
+    string lineText = textModel.GetLine(newPosition.Row).GetText();
+    int[] wordBreaks = GetWordBreaks(lineText);
 
     // This logic assumes a coordinate (position) is either on a word
     // (so any of the characters a part of the word) or a space (any of the
@@ -483,7 +484,7 @@ internal class TextFormatService : IEditorService
     // there, so from inside it the move lands on column 0 in the last branch.
     // Similar logic in the opposite case at the end of the line.
     if (direction < 0 && newPosition.Col < wordBreaks.FirstOrDefault(1) &&
-      (newPosition.Col == 0 || char.IsWhiteSpace(textModel.GetLine(newPosition.Row).GetText().FirstOrDefault(' '))))
+      (newPosition.Col == 0 || char.IsWhiteSpace(lineText.FirstOrDefault(' '))))
     {
       // Before the first word break on this line
       if (newPosition.Row > 0)
