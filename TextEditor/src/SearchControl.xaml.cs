@@ -370,7 +370,7 @@ namespace TextEditor
 
             // We checking multiple lines - once already here and once again from the beginning for some of it.
             // A little inefficient but makes the code easier to write
-            int maxDepth = Math.Min(100000, TextModel.LineCount + 1);
+            int maxDepth = Math.Min(SearchHelpers.MaxSearchLines, TextModel.LineCount + 1);
             for (int i = 0; i < maxDepth; ++i)
             {
                 // Rows go through TextUtils.Wrap with the line count so the scan continues past
