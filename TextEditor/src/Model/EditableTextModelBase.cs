@@ -311,7 +311,6 @@ namespace TextEditor.Model
 
         private IEditableTextRun GetRunAt(TextPosition position)
         {
-            TextPosition _;
             return GetRunWithPositionAt(position, out _);
         }
 

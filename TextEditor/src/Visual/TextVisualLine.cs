@@ -145,7 +145,7 @@ namespace TextEditor.Visual
 
       foreach (var run in m_textRuns)
       {
-        StyleFlags styleFlags = (StyleFlags)(run.Style?.Flags ?? 0);
+        StyleFlags styleFlags = run.Style?.Flags ?? StyleFlags.None;
         string text = run.Text;
         if (!string.IsNullOrEmpty(text))
         {

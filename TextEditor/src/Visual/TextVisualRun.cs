@@ -34,7 +34,7 @@ namespace TextEditor.Visual
       // Control characters become '?', one for one, so the text length and character offsets still
       // match the model line.
       this.Text = ReplaceControlCharacters(text);
-      StyleFlags styleFlags = (StyleFlags)(m_style?.Flags ?? 0);
+      StyleFlags styleFlags = m_style?.Flags ?? StyleFlags.None;
       // Create a new FormattedText so that GlyphMetrics can be called. GlyphMetrics will always return the first style in any FormattedText so discreet
       // styled text runs need their own FormattedText
       m_formattedText = new FormattedText(Text, CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, fontInfo.GetTypefaceForStyle(styleFlags), fontInfo.FontSize, brush);
