@@ -719,12 +719,12 @@ namespace TextEditor
         {
             ITextSnippet fragment = GetSelectedSnippet();
 
-            DataObject h = new DataObject();
-            fragment.CopyToDataObject(h);
+            DataObject dataObject = new DataObject();
+            fragment.CopyToDataObject(dataObject);
 
             // The selection is deleted only after the clipboard accepts the data, so a failed
             // clipboard write loses no text.
-            if (ClipboardHelper.SetDataObject(h))
+            if (ClipboardHelper.SetDataObject(dataObject))
             {
                 // Only cut if the clipboard copy succeeded.
                 this.m_editBehaviors.InsertText(string.Empty);
@@ -747,10 +747,10 @@ namespace TextEditor
         {
             ITextSnippet fragment = GetSelectedSnippet();
 
-            DataObject h = new DataObject();
-            fragment.CopyToDataObject(h);
+            DataObject dataObject = new DataObject();
+            fragment.CopyToDataObject(dataObject);
 
-            ClipboardHelper.SetDataObject(h);
+            ClipboardHelper.SetDataObject(dataObject);
         }
         #endregion
 
@@ -1051,24 +1051,24 @@ namespace TextEditor
         /// </summary>
         void DoLineDrag(TextPosition cursor)
         {
-            TextRange m_new;
+            TextRange selection;
 
             if (cursor.Row >= m_originalLineDragStart.Row)
             {
                 int len = TextModel.GetLine(cursor.Row).GetLength();
-                m_new = new TextRange(
+                selection = new TextRange(
                     new TextPosition(m_originalLineDragStart.Row, 0),
                     new TextPosition(cursor.Row, len));
             }
             else
             {
                 var len = TextModel.GetLine(m_originalLineDragStart.Row).GetLength();
-                m_new = new TextRange(
+                selection = new TextRange(
                     new TextPosition(m_originalLineDragStart.Row, len),
                     new TextPosition(cursor.Row, 0));
             }
 
-            EditState.Selection = m_new;
+            EditState.Selection = selection;
             UpdateLastScreenSpaceSelectionEndpoint();
         }
 

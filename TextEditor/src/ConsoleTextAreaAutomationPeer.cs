@@ -55,10 +55,10 @@ namespace TextEditor
 
                 case PatternInterface.Text:
                     {
-                        var textAreaPeer = Owner as ConsoleTextArea;
+                        var textArea = Owner as ConsoleTextArea;
                         // The Text pattern is offered only while the owner enables it; returning
                         // null tells UI Automation the pattern is unsupported.
-                        if (textAreaPeer.EnableTextPattern)
+                        if (textArea.EnableTextPattern)
                         {
                             // Created on the first Text pattern request and reused after, so
                             // clients keep talking to one provider instance.

@@ -112,14 +112,13 @@ namespace TextEditor
                 {
                     Rect prevHighlightRect = new Rect();
 
-                    int i = 0;
                     foreach (ITextDecoration decoration in decorationLayer.GetScrollbarDecorations(m_textModel))
                     {
-                        i = decoration.Range.Start.Row;
+                        int row = decoration.Range.Start.Row;
                         // The row maps proportionally onto the track height. For example, row 50
                         // of 200 lines on a 400 px track gives top 100 and bottom 102.
-                        double top = ((double)i / lineCount) * height;
-                        double bottom = ((double)i + 1) / lineCount * height;
+                        double top = ((double)row / lineCount) * height;
+                        double bottom = ((double)row + 1) / lineCount * height;
 
                         // Each decoration is at least 1 pixel high
                         if (bottom - top < 1)

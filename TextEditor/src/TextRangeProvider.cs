@@ -249,8 +249,8 @@ namespace TextEditor
             }
 
             TextRenderingService trs = m_services.GetService<ITextRenderingService>() as TextRenderingService;
-            ViewState ew = m_services.GetService<ViewState>();
-            TextEditor.Model.TextRange visibleRange = trs.GetVisibleTextRange(ew.ScrollPosition, ew.Viewport);
+            ViewState viewState = m_services.GetService<ViewState>();
+            TextEditor.Model.TextRange visibleRange = trs.GetVisibleTextRange(viewState.ScrollPosition, viewState.Viewport);
 
             // Ends are clamped to the visible range so only on-screen lines are measured.
             if (viTop < visibleRange.Start)

@@ -12,12 +12,12 @@ namespace TextEditor.Model
         public static int GetLength(this ITextLine line)
         {
             // Sum of run lengths; a line with no runs has length zero.
-            var num = 0;
+            var length = 0;
             foreach (var run in line.Runs)
             {
-                num += run.Text.Length;
+                length += run.Text.Length;
             }
-            return num;
+            return length;
         }
 
         public static string GetText(this ITextLine line)

@@ -215,7 +215,7 @@ namespace TextEditor.Model
                 }
 
                 var col = 0;
-                bool hanldedRow = false;
+                bool handledRow = false;
                 foreach(var run in curLine.Runs)
                 {
                     var text = run.Text;
@@ -234,25 +234,25 @@ namespace TextEditor.Model
                         // Whole runs pass the run's own text so handlers can tell a full run from
                         // a partial slice.
                         handler(l, text, run);
-                        hanldedRow = true;
+                        handledRow = true;
                     } else
                     {
                         // handle partial match
-                        int start2 = 0;
-                        int end2 = text.Length;
+                        int sliceStart = 0;
+                        int sliceEnd = text.Length;
                         if (col < startCol)
                         {
-                            start2 = startCol - col;
+                            sliceStart = startCol - col;
                         }
                         if (runEndCol > endCol)
                         {
-                            end2 = endCol - col;
+                            sliceEnd = endCol - col;
                         }
-                        if ((end2-start2) > 0)
+                        if ((sliceEnd-sliceStart) > 0)
                         {
-                            var runTextRange = text.Substring(start2, (end2 - start2));
+                            var runTextRange = text.Substring(sliceStart, (sliceEnd - sliceStart));
                             handler(l, runTextRange, run);
-                            hanldedRow = true;
+                            handledRow = true;
                         }
                     }
                     col = runEndCol;
@@ -264,7 +264,7 @@ namespace TextEditor.Model
                     }
                 }
 
-                if (!hanldedRow)
+                if (!handledRow)
                 {
                     // Every row in range gets at least one call; empty lines and empty slices pass
                     // null as the run.

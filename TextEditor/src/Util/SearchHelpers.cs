@@ -18,27 +18,26 @@ namespace TextEditor.Util
 		{
 			var result = new List<TextRange>();
 
-			int wordStartLine = 0;
-			int wordCount = model.LineCount;
+			int startLine = 0;
+			int endLine = model.LineCount;
 			// For very long documents only a window of MaxSearchLines centred on the selection
 			// start is searched.
 			if ( model.LineCount > MaxSearchLines )
 			{
 				TextPosition selectionStart = (textSelection.Start > textSelection.End) ? textSelection.End : textSelection.Start;
-				wordStartLine = Math.Max( 0, selectionStart.Row - MaxSearchLines / 2 );
-				// This holds an end row, not a count, and is used as the loop's exclusive upper
-				// bound.
-				wordCount = Math.Min( model.LineCount, wordStartLine + MaxSearchLines );
+				startLine = Math.Max( 0, selectionStart.Row - MaxSearchLines / 2 );
+				// The end row is the loop's exclusive upper bound.
+				endLine = Math.Min( model.LineCount, startLine + MaxSearchLines );
 			}
 
-			for ( int i = wordStartLine; i < wordCount; i++ )
+			for ( int i = startLine; i < endLine; i++ )
 			{
 				string lineText = model.GetLine( i ).GetText();
-				int k = 0;
+				int startIndex = 0;
 				while ( true )
 				{
 					// Find the next match.
-					TextMatch match = search.Match( lineText, k );
+					TextMatch match = search.Match( lineText, startIndex );
 					if ( !match.Success )
 					{
 						break;
@@ -46,7 +45,7 @@ namespace TextEditor.Util
 					result.Add( new TextRange( new TextPosition( i, match.Index ), new TextPosition( i, match.Index + match.Length ) ) );
 					// Resuming after the match end keeps matches from overlapping; an empty match
 					// would stop the loop from advancing.
-					k = match.Index + match.Length;
+					startIndex = match.Index + match.Length;
 
 					// Stop searching after we have a lot of matches
 					if ( result.Count >= MaxSearchResults )
@@ -66,7 +65,6 @@ namespace TextEditor.Util
 				return default;
 			}
 
-			TextRange result;
 			string lineText = model.GetLine( cursor.Row ).GetText();
 
 			Func<char, bool>? filter = null;
@@ -92,8 +90,7 @@ namespace TextEditor.Util
 				}
 			}
 
-			result = new TextRange( start, end );
-			return result;
+			return new TextRange( start, end );
 		}
 
 		public static TextPosition ScanWordPosition( ITextModel model, TextPosition position, int direction, Func<char, bool>? filter = null )

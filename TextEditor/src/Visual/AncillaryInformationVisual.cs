@@ -80,7 +80,7 @@ namespace TextEditor.Visual
 
         protected override void RenderLine(DrawingContext dc, int index)
         {
-            var txt = null as string;
+            string txt = null;
 
             // Both the abbreviation text and the background are skipped when the model has no
             // ancillary information.
@@ -102,7 +102,7 @@ namespace TextEditor.Visual
 
             if (txt != null)
             {
-                var lineNumber = new FormattedText(
+                var abbreviation = new FormattedText(
                    txt,
                    CultureInfo.CurrentCulture,
                    FlowDirection.LeftToRight,
@@ -110,7 +110,7 @@ namespace TextEditor.Visual
                    FontInfo.FontSize,
                    AncillaryTextBrush);
 
-                dc.DrawText(lineNumber, new Point());
+                dc.DrawText(abbreviation, new Point());
             }
 
             // Glyph sizes are scaled against a base font size of 14; at size 21 a 16 px glyph

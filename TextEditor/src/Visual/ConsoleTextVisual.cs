@@ -249,8 +249,7 @@ namespace TextEditor.Visual
             point = TextRenderingService.RoundPointToPixel(point);
 
             // The caret is a 0.5 wide bar the full height of a line.
-            var rect = new Rect(point.X, point.Y, 0.5, LineHeight);
-            return rect;
+            return new Rect(point.X, point.Y, 0.5, LineHeight);
         }
 
         internal Rect GetScreenSpaceCursorRect(TextPosition position)
@@ -259,9 +258,9 @@ namespace TextEditor.Visual
 
             Point viewportOrigin = TextRenderingService.GetRoundedScrollOffset();
             // Same order as RenderCursor: translate by the scroll offset, then scale by zoom.
-            var m = (new TranslateTransform(-viewportOrigin.X, -viewportOrigin.Y)).Value;
-            m.Scale(ZoomFactor, ZoomFactor);
-            rect.Transform(m);
+            var matrix = (new TranslateTransform(-viewportOrigin.X, -viewportOrigin.Y)).Value;
+            matrix.Scale(ZoomFactor, ZoomFactor);
+            rect.Transform(matrix);
 
             return rect;
         }
@@ -370,7 +369,7 @@ namespace TextEditor.Visual
             InvalidateVisual();
         }
 
-        private void CursorBlinkTimer(object o, EventArgs args)
+        private void CursorBlinkTimer(object sender, EventArgs e)
         {
             m_cursorBlinkVisible = !m_cursorBlinkVisible;
             InvalidateCursorVisual();

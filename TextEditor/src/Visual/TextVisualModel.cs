@@ -220,10 +220,9 @@ namespace TextEditor.Visual
 
     internal ITextRun GetTextRunAtPoint(Point position)
     {
-      var position2 = GetTextPositionFromPoint(position, RoundingMode.Down);
+      var textPosition = GetTextPositionFromPoint(position, RoundingMode.Down);
 
-      var textRun = m_model.GetRunAtTextPosition(position2);
-      return textRun;
+      return m_model.GetRunAtTextPosition(textPosition);
     }
 
     private void Model_OnEditEvent(object sender, TextEditEventArgs e)
@@ -239,13 +238,13 @@ namespace TextEditor.Visual
           break;
         case EditType.TextModified:
           // Invalidate the line for the modified range of text
-          TextRange _range = e.Range.GetOrdered();
+          TextRange range = e.Range.GetOrdered();
           // Iterates whichever set is smaller: the cached rows or the rows in the edited range.
-          if (_range.LineCount > m_lines.Count)
+          if (range.LineCount > m_lines.Count)
           {
             foreach (int n in m_lines.Keys.ToArray())
             {
-              if (_range.Start.Row <= n && n <= _range.End.Row)
+              if (range.Start.Row <= n && n <= range.End.Row)
               {
                 m_lines.Remove(n);
               }
@@ -253,7 +252,7 @@ namespace TextEditor.Visual
           }
           else
           {
-            for (int row = _range.Start.Row; row <= _range.End.Row; row++)
+            for (int row = range.Start.Row; row <= range.End.Row; row++)
             {
               if (m_lines.ContainsKey(row))
               {
